@@ -9,6 +9,22 @@ using System.Diagnostics; //始動時間の計測用
 
 namespace PTX_control
 {
+    /// <summary>
+    /// コマンドファイルの解析結果
+    /// </summary>
+    public enum playCmd
+    {
+        PLAY_COM_NONE,      //コマンド行ではない
+        PLAY_COM_ERROR,     //解析エラー
+        PLAY_COM_START,     //スタート位置
+        PLAY_COM_STOP,      //停止
+        PLAY_COM_TRIG,      //トリガ
+        PLAY_COM_STAT       //ステータス
+    }
+
+    public delegate void LogoutDelegate(uint time, string myString);
+    public delegate void PtTrigDelegate(byte pan_mode, byte pan_speed, byte tilt_mode, byte tilt_speed);
+
     class ComPlayer
     {
         public const int comHeaderNum = 2;  //コマンドヘッダパラメータ数(Time + コマンド)

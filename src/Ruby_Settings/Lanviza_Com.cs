@@ -221,7 +221,7 @@ namespace ObleDor
         /*==========================================================
 		 * 機能：データ送信コマンドクラス(Send Command)
 		 *==========================================================*/
-        public static Eval SendCmd(UInt32 cmd, byte[] sBuf, UInt32 len, byte idAdr)
+        public static Eval SendCmd(UInt32 cmd, byte[] sBuf, UInt32 len, byte idAdr = 0)
         {
             // 未接続
             if (m_sel == ComDev.CONN_NONE)

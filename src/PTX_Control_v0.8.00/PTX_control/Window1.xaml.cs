@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
-using CamCtrl;
 
 namespace PTX_control
 {
@@ -21,16 +20,19 @@ namespace PTX_control
 
         private const byte PtModeReset = 0x00;
         private const byte PtModeSet = 0x10;
-        private const byte PtTrigValidFlag = 0x04;
+        private const byte PAN_TILT_TRIG_VALID = 0x04;
         private const byte PtTrigSpeedMask = 0x0F;
         private const byte PanTrigValidFlag = 0x40;
         private const byte TiltTrigValidFlag = 0x04;
-        private const byte PtModeStop = 0x00;
-        private const byte PanModeLeft = 0x01;
-        private const byte PanModeRight = 0x02;
-        private const byte TiltModeUp = 0x01;
-        private const byte TiltModeDown = 0x02;
-        private const byte PtModeOrigin = 0x03;
+        private const byte HANDLE_TRIG_VALID = PanTrigValidFlag | TiltTrigValidFlag;
+        private const byte POS_MOVE_PAN_VALID = 0x01;
+        private const byte POS_MOVE_TILT_VALID = 0x02;
+        private const byte STOP = 0x00;
+        private const byte LEFT = 0x01;
+        private const byte RIGHT = 0x02;
+        private const byte UP = 0x01;
+        private const byte DOWN = 0x02;
+        private const byte HOME = 0x03;
         private const byte JoyStick_SpeedHigh = 15;
         private const byte JoyStick_SpeedLow = 1;
         private const int JoyStick_Default_Offset = 4096;
@@ -319,7 +321,7 @@ namespace PTX_control
                     }
                 }
                 else {
-                    _IsConnect = ObleDor.Lanviza_Com.Open(ObleDor.ComDev.CONN_RS232C, String.Format("COM{0,-2}", PTX_control.Properties.Settings.Default.AvCOMPort), 38400);
+                    _IsConnect = ObleDor.Lanviza_Com.Open(ObleDor.ComDev.CONN_RS232C, String.Format("COM{0}", PTX_control.Properties.Settings.Default.AvCOMPort), 38400);
                 }
             }
 

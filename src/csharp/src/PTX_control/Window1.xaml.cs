@@ -492,6 +492,18 @@ namespace PTX_control
     }
 
     /// <summary>
+    /// PTRex設定定義
+    /// </summary>
+    public class Setting1_Param
+    {
+        public enum PTREX_FLAG
+        {
+            NULL = 0x00,        //!< 未使用
+            TILT_USE = 0x02,    //!< チルト使用
+        }
+    }
+
+    /// <summary>
     /// Camera COM接続状態を定義
     /// </summary>
     [Serializable]

@@ -10,26 +10,6 @@ using ObleDor;
 
 namespace PTX_control
 {
-    #region PTトリガ情報構造体
-    public struct PtTrig_Param
-    {
-        public byte nPan;
-        public byte nTilt;
-        public byte nRoll;
-
-        public byte nReserved;
-    }
-    #endregion
-
-    #region PTスピード情報構造体
-    public struct PtSpeed_Param
-    {
-        public byte nPanSpeed;
-        public byte nTiltSpeed;
-    }
-    #endregion
-
-
     /// <summary>
     /// Window1.xaml の相互作用ロジック
     /// </summary>
