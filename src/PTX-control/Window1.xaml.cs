@@ -209,14 +209,14 @@ namespace PTX_control
                         _PtMovRangeParam.nTiltDownPos = _PtMotorParam.nTiltDownLimit;
                     }
 
-                result = Lanviza_Cmd.get_pt_speed_button(0,_PanButtonSpeed);
+                result = Lanviza_Cmd.get_pt_speed_button((byte)cmd_code.PT_SPEED_BUTTON_PAN_SET, _PanButtonSpeed);
 
                 if (result == false)
                 {
                         disp_info("Reading PT Speed Button : Failed", System.Windows.Media.Brushes.Blue);
                 }
 
-                result = Lanviza_Cmd.get_pt_speed_button(0, _TiltButtonSpeed);
+                result = Lanviza_Cmd.get_pt_speed_button((byte)cmd_code.PT_SPEED_BUTTON_TILT_SET, _TiltButtonSpeed);
 
                 if (result == false)
                 {

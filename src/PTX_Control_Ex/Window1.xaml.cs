@@ -770,7 +770,7 @@ namespace PTX_control
                     }
                     else
                     {
-                        ret_b = Lanviza_Cmd.get_pt_speed_button(0, _PanButtonSpeed);
+                        ret_b = Lanviza_Cmd.get_pt_speed_button((byte)cmd_code.PT_SPEED_BUTTON_PAN_SET, _PanButtonSpeed);
                         if (ret_b == false)
                         {
                             disp_info("Reading PT Speed Button : Failed", Brushes.Blue);
@@ -801,7 +801,7 @@ namespace PTX_control
                     }
                     else
                     {
-                        ret_b = Lanviza_Cmd.get_pt_speed_button(0, _TiltButtonSpeed);
+                        ret_b = Lanviza_Cmd.get_pt_speed_button((byte)cmd_code.PT_SPEED_BUTTON_TILT_SET, _TiltButtonSpeed);
                         if (ret_b == false)
                         {
                             disp_info("Reading PT Speed Button : Failed", Brushes.Blue);
