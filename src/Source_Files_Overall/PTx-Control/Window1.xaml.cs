@@ -347,7 +347,7 @@ namespace PTX_control
             {
                 disp_info("set PT Trig. and Get Status : Failed ("
                     + ObleDor.Lanviza_Cmd.get_com_result_msg() + ")", Brushes.Blue);
-                Reconnect_request(ObleDor.Lanviza_Cmd.get_com_result());
+                Dispatcher.BeginInvoke(reconnectionDelegate, ObleDor.Lanviza_Cmd.get_com_result());
             }
             else
             {
