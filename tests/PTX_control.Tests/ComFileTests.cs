@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace PTX_control.Tests
+{
+    public class ComFileTests : IDisposable
+    {
+        private readonly ComPlayer player = new ComPlayer();
+
+        public void Dispose()
+        {
+            player.playQuit();
+        }
+
+        [Fact]
+        public void PlayerReadsTriggerAndStartLines()
+        {
+            uint time = 0;
+            int param_num = 0;
+            short[] param = new short[ComPlayer.comParamMaxNum];
+
+            Assert.Equal(playCmd.PLAY_COM_TRIG, player.purseCom("   1000, TRIG,1,15,2,10", ref time, ref param_num, param));
+            Assert.Equal(1000u, time);
+            Assert.Equal(4, param_num);
+            Assert.Equal(new short[] { 1, 15, 2, 10 }, param.Take(4).ToArray());
+
+            Assert.Equal(playCmd.PLAY_COM_START, player.purseCom("0,START,1,15,2,10,-2000,-1000", ref time, ref param_num, param));
+            Assert.Equal(6, param_num);
+            Assert.Equal(new short[] { 1, 15, 2, 10, -2000, -1000 }, param);
+        }
+
+        [Theory]
+        [InlineData("abc,TRIG,1,15,2,10", playCmd.PLAY_COM_ERROR)]
+        [InlineData("1000,MOVE,1,15", playCmd.PLAY_COM_NONE)]
+        [InlineData("1000", playCmd.PLAY_COM_ERROR)]
+        [InlineData("1000,START,1,2,3,4,5,6,7", playCmd.PLAY_COM_ERROR)]
+        [InlineData("1000,TRIG,1,x,2,10", playCmd.PLAY_COM_ERROR)]
+        public void PlayerRejectsMalformedLines(string line, playCmd expected)
+        {
+            uint time = 0;
+            int param_num = 0;
+            Assert.Equal(expected, player.purseCom(line, ref time, ref param_num, new short[ComPlayer.comParamMaxNum]));
+        }
+
+        [Fact]
+        public void RecorderWritesTimedLines()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ptx_rec_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Properties.Settings.Default.recFilePath = folder;
+            var recorder = new ComRecorder();
+
+            Assert.Equal("Stop", recorder.getRecStatus());
+            recorder.recPrepare();
+            Assert.Equal("Pre Rec.", recorder.getRecStatus());
+            recorder.recStart();
+            Assert.Equal("Recording", recorder.getRecStatus());
+            recorder.recItem(1000, "TRIG,1,15,2,10");
+            recorder.recStop();
+            Assert.Equal("Stop", recorder.getRecStatus());
+
+            // The recorder joins folder and file with '\\': on Linux that stays in the file's name.
+            string file = Directory.GetFiles(folder, "ptx*.txt")
+                .Concat(Directory.GetFiles(Path.GetDirectoryName(folder))
+                    .Where(f => Path.GetFileName(f).StartsWith(Path.GetFileName(folder) + "\\ptx")))
+                .Single();
+            Assert.Equal(new[] { "   1000, TRIG,1,15,2,10" }, File.ReadAllLines(file));
+            File.Delete(file);
+            Directory.Delete(folder);
+        }
+    }
+}
