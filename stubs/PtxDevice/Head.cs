@@ -10,12 +10,13 @@ namespace PtxDevice
         public const byte Stop = 1, Moving = 2, Limit = 3;
         const int PulsesPerSpeedStep = 200;     // pulses per second for each speed step
 
-        readonly short motorMin, motorMax, firstModeSign;
+        public readonly short MotorMin, MotorMax;
+        readonly short firstModeSign;
 
         public Axis(short motorMin, short motorMax, short firstModeSign)
         {
-            this.motorMin = motorMin;
-            this.motorMax = motorMax;
+            MotorMin = motorMin;
+            MotorMax = motorMax;
             this.firstModeSign = firstModeSign;
             RangeMin = motorMin;
             RangeMax = motorMax;
@@ -27,11 +28,9 @@ namespace PtxDevice
         public short RangeMin, RangeMax;
         int direction, speed;
 
-        public short MotorMin => motorMin;
-        public short MotorMax => motorMax;
         public short Pulses => (short)Math.Round(Position);
-        int Low => RangeOn ? RangeMin : motorMin;
-        int High => RangeOn ? RangeMax : motorMax;
+        int Low => RangeOn ? RangeMin : MotorMin;
+        int High => RangeOn ? RangeMax : MotorMax;
 
         public void Advance(double seconds)
         {
@@ -69,8 +68,8 @@ namespace PtxDevice
         {
             if (mode == 0x0F) return;
             RangeOn = mode == 0x01;
-            RangeMax = RangeOn ? max : motorMax;
-            RangeMin = RangeOn ? min : motorMin;
+            RangeMax = RangeOn ? max : MotorMax;
+            RangeMin = RangeOn ? min : MotorMin;
         }
     }
 
