@@ -480,7 +480,7 @@ namespace PTX_control
                     PtMaxSpeed = (decimal)_PtMaxSpdTblParam.nPanMaxTbl;
                     OnPropertyChanged("PtMaxSpeed");
 
-                    TiltSpeed = (decimal)_PtSpeedParam.nPanSpeed;
+                    TiltSpeed = (decimal)_PtSpeedParam.nTiltSpeed;
                     PanSpeed = (decimal)_PtSpeedParam.nPanSpeed;
 
                     OnPropertyChanged("PanSpeed");
