@@ -759,7 +759,7 @@ namespace PTX_control
 
             if (target_type != TargetType.PTLAN50)
             {
-                speed = (byte)(((int)(16 - PosMoveSpeed) & 0x0f) << 4);
+                speed = (byte)((int)(16 - PosMoveSpeed) & 0x0f);
             }
             else
             {
