@@ -735,6 +735,8 @@ namespace PTX_control
 
                 ConnectAndRetrieveParams(true);
             }
+            else
+                PollingThreadActive();
         }
 
         //// Button Speed Slider at the Motor Part
