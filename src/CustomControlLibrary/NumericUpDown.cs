@@ -26,6 +26,7 @@ namespace CustomControlLibrary
             "ValueChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<decimal>), typeof(NumericUpDown));
 
         private readonly TextBox textBox = new TextBox();
+        private bool typing;
 
         public NumericUpDown()
         {
@@ -36,6 +37,7 @@ namespace CustomControlLibrary
 
             textBox.VerticalContentAlignment = VerticalAlignment.Center;
             textBox.Text = Value.ToString(CultureInfo.CurrentCulture);
+            textBox.TextChanged += (s, e) => FollowText();
             textBox.LostFocus += (s, e) => CommitText();
             textBox.KeyDown += (s, e) => { if (e.Key == Key.Return) CommitText(); };
 
@@ -79,6 +81,17 @@ namespace CustomControlLibrary
             remove { RemoveHandler(ValueChangedEvent, value); }
         }
 
+        private void FollowText()
+        {
+            decimal value;
+            if (decimal.TryParse(textBox.Text, NumberStyles.Number, CultureInfo.CurrentCulture, out value))
+            {
+                typing = true;
+                Value = value;
+                typing = false;
+            }
+        }
+
         private void CommitText()
         {
             decimal value;
@@ -103,7 +116,7 @@ namespace CustomControlLibrary
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             NumericUpDown control = (NumericUpDown)d;
-            control.textBox.Text = ((decimal)e.NewValue).ToString(CultureInfo.CurrentCulture);
+            if (!control.typing) control.textBox.Text = ((decimal)e.NewValue).ToString(CultureInfo.CurrentCulture);
             control.RaiseEvent(new RoutedPropertyChangedEventArgs<decimal>((decimal)e.OldValue, (decimal)e.NewValue, ValueChangedEvent));
         }
     }
