@@ -94,11 +94,6 @@ namespace CustomControlLibrary
 
         private void CommitText()
         {
-            decimal value;
-            if (decimal.TryParse(textBox.Text, NumberStyles.Number, CultureInfo.CurrentCulture, out value))
-            {
-                Value = value;
-            }
             textBox.Text = Value.ToString(CultureInfo.CurrentCulture);
         }
 
