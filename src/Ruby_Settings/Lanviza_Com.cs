@@ -328,7 +328,7 @@ namespace ObleDor
             }
             catch (Exception exp)
             {
-                if (exp is TimeoutException)
+                if (exp is TimeoutException || (exp.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut)
                 {
                     Console.WriteLine("Timeout Occured!!");
                     Thread.Sleep(100);
@@ -458,6 +458,7 @@ namespace ObleDor
 
                             if (c_len == 0)
                             {
+                                rlen = 0;
                                 state = RecvState.ETX;
                             }
                             else
@@ -493,7 +494,7 @@ namespace ObleDor
             }
             catch (Exception exp)
             {
-                if (exp is TimeoutException)
+                if (exp is TimeoutException || (exp.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut)
                 {
                     Console.WriteLine("Timeout Occured!!");
                     return Eval.TIMEOUT;
