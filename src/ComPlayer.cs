@@ -646,6 +646,8 @@ namespace PTX_control
                         playing = false;
                         continue;
                     }
+                    com_counter++;
+                    continue;
                 }
                 else if (mode == playCmd.PLAY_COM_TRIG)
                 {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace PTX_control.Tests
@@ -42,6 +44,24 @@ namespace PTX_control.Tests
             uint time = 0;
             int param_num = 0;
             Assert.Equal(expected, player.purseCom(line, ref time, ref param_num, new short[ComPlayer.comParamMaxNum]));
+        }
+
+        [Fact]
+        public void PlayerSkipsMalformedLineWithoutRepeatingTrigger()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "0,TRIG,1,15,2,10", "abc,TRIG,1,15,2,10", "100,STOP" });
+            int trigs = 0;
+            var stopped = new ManualResetEventSlim();
+            player.PtTrig += (pan_mode, pan_speed, tilt_mode, tilt_speed) => trigs++;
+            player.LogOut += (time, text) => { if (time == ComPlayer.logOut_StopMsg) stopped.Set(); };
+
+            typeof(ComPlayer).GetMethod("readFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(player, new object[] { file });
+            player.playStart();
+
+            Assert.True(stopped.Wait(5000));
+            Assert.Equal(1, trigs);
+            File.Delete(file);
         }
 
         [Fact]
