@@ -613,6 +613,7 @@ namespace PTX_control
                 // 再生状態＞再生スタート等の動作を開始
                 if (!playing)
                 {
+                    stop_flag = false;
                     Thread.Sleep(50);
                     continue;
                 }

@@ -65,6 +65,26 @@ namespace PTX_control.Tests
         }
 
         [Fact]
+        public void PlayerStoppedBeforeStopLinePlaysAgainFromStart()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "0,TRIG,1,15,2,10", "60000,STOP" });
+            var trigged = new SemaphoreSlim(0);
+            player.PtTrig += (pan_mode, pan_speed, tilt_mode, tilt_speed) => { if (pan_speed == 15) trigged.Release(); };
+
+            typeof(ComPlayer).GetMethod("readFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(player, new object[] { file });
+            player.playStart();
+            Assert.True(trigged.Wait(5000));
+            Thread.Sleep(200);
+            player.playStop();
+            Thread.Sleep(200);
+            player.playStart();
+
+            Assert.True(trigged.Wait(5000));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void RecorderWritesTimedLines()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ptx_rec_" + Guid.NewGuid().ToString("N"));
