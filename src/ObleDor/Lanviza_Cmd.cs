@@ -794,7 +794,7 @@ namespace ObleDor
                     break;
                 case CmdMode.COM_MODE_PT_PULSE:
                 case CmdMode.COM_MODE_PT_ANGLE:
-                    cmd = Cmd.COM_SET_PTX_MOUNT;
+                    cmd = Cmd.COM_GET_PT_MOUNT;
                     break;
                 case CmdMode.COM_MODE_MEC:
                 default:
@@ -921,7 +921,7 @@ namespace ObleDor
                 Cmd cmd = Cmd.COM_GET_PTX_STATUS;
                 rBuflen = 5;
                 if (cmdMode == CmdMode.COM_MODE_PT_DEMO) cmd = Cmd.COM_GET_PTX_STATUS;
-                else if (cmdMode == CmdMode.COM_MODE_PT_PULSE) cmd = Cmd.COM_SET_PTX_TRIG_MOVE;
+                else if (cmdMode == CmdMode.COM_MODE_PT_PULSE) cmd = Cmd.COM_GET_PT_STATUS;
                 else if (cmdMode == CmdMode.COM_MODE_PT_ANGLE) cmd = Cmd.COM_GET_PT_STATUS_ANG;
                 sendResult = GetCommand(cmd, null, 0, ref ack, rBuf, ref rBuflen);
 
@@ -1038,7 +1038,7 @@ namespace ObleDor
                     cmd = Cmd.COM_GET_PTX_PRESET;
                     break;
                 case CmdMode.COM_MODE_PT_PULSE:
-                    cmd = Cmd.COM_SET_PTX_PRESET;
+                    cmd = Cmd.COM_GET_PT_PRESET;
                     break;
                 case CmdMode.COM_MODE_PT_ANGLE:
                     cmd = Cmd.COM_GET_PT_PRESET_ANG;
@@ -1191,7 +1191,7 @@ namespace ObleDor
                     break;
                 case CmdMode.COM_MODE_PT_PULSE:
                 case CmdMode.COM_MODE_PT_ANGLE:
-                    cmd = Cmd.COM_SET_PTX_SPEED;
+                    cmd = Cmd.COM_GET_PT_SPEED;
                     break;
                 case CmdMode.COM_MODE_MEC:
                 default:
@@ -1271,7 +1271,7 @@ namespace ObleDor
                     break;
                 case CmdMode.COM_MODE_PT_PULSE:
                 case CmdMode.COM_MODE_PT_ANGLE:
-                    cmd = Cmd.COM_SET_PTX_CTRLMODE;
+                    cmd = Cmd.COM_GET_PT_CTRLMODE;
                     break;
                 case CmdMode.COM_MODE_MEC:
                 default:
@@ -1349,7 +1349,7 @@ namespace ObleDor
                     return false;
                 case CmdMode.COM_MODE_PT_PULSE:
                 case CmdMode.COM_MODE_PT_ANGLE:
-                    cmd = Cmd.COM_SET_PTX_TALLY;
+                    cmd = Cmd.COM_GET_PT_TALLY;
                     break;
                 default:
                     break;
@@ -1832,7 +1832,7 @@ namespace ObleDor
                     return false;
                 case CmdMode.COM_MODE_PT_PULSE:
                 case CmdMode.COM_MODE_PT_ANGLE:
-                    cmd = Cmd.COM_SET_PTX_POSRANGE;
+                    cmd = Cmd.COM_GET_PT_POSRANGE;
                     break;
                 default:
                     break;
@@ -1923,7 +1923,7 @@ namespace ObleDor
                     return false;
                 case CmdMode.COM_MODE_PT_PULSE:
                 case CmdMode.COM_MODE_PT_ANGLE:
-                    cmd = Cmd.COM_SET_PTX_SPDBUTTON;
+                    cmd = Cmd.COM_GET_PT_SPDBUTTON;
                     break;
                 default:
                     break;
@@ -2046,7 +2046,7 @@ namespace ObleDor
                 case CmdMode.COM_MODE_MEC:
                     return false;
                 case CmdMode.COM_MODE_PT_PULSE:
-                    cmd = Cmd.COM_SET_PTX_USERHP;
+                    cmd = Cmd.COM_GET_PT_USERHP;
                     break;
                 case CmdMode.COM_MODE_PT_ANGLE:
                     cmd = Cmd.COM_GET_PT_USERHP_ANG;
