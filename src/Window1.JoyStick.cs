@@ -62,7 +62,7 @@ namespace PTX_control
                             + JS_RZparam.position.ToString("X04") + ")";
                     }
                     bool btn_changed = false;
-                    bool any_btn_been_r_pushed = false;
+                    bool any_btn_pushed = false;
                     int j = 0;
                     foreach (byte button in jsb.getJoyStickButtonsInfo())
                     {
@@ -80,7 +80,7 @@ namespace PTX_control
                                 JoyStick_BTN = (j + 1).ToString() + " OFF";
                             }
                         }
-                        any_btn_been_r_pushed = (any_btn_been_r_pushed || JS_BtnParam[j].pushed);
+                        any_btn_pushed = (any_btn_pushed || JS_BtnParam[j].pushed);
                         btn_changed = (btn_changed ||JS_BtnParam[j].changed);
 
                         j += 1;
@@ -89,12 +89,12 @@ namespace PTX_control
                             break;
                         }
                     }
-                    if ((btn_changed && (any_btn_been_r_pushed == false)))
+                    if ((btn_changed && (any_btn_pushed == false)))
                     {
                         btn_no_change_start_tick = Environment.TickCount;
                     }
                     else if (btn_no_change_start_tick != -1
-                            && (any_btn_been_r_pushed == false)
+                            && (any_btn_pushed == false)
                             && ((Environment.TickCount - btn_no_change_start_tick) > 500))
                     {
                         btn_no_change_start_tick = -1;
@@ -129,13 +129,13 @@ namespace PTX_control
                                 + slider.ToString("X04") + ")";
                         }
                         j += 1;
-                        if (j >= 2)
+                        if (j >= JS_SliderNumber)
                         {
                             break;
                         }
                     }
-                    int PanMaxTbl = _PtMaxSpdTblParam.nPanMaxTbl - ((Int32)JS_SliderParam[0].position * _PtMaxSpdTblParam.nPanMaxTbl) / 65536;
-                    int TiltMaxTbl = _PtMaxSpdTblParam.nTiltMaxTbl - ((Int32)JS_SliderParam[0].position * _PtMaxSpdTblParam.nTiltMaxTbl) / 65536;
+                    int PanMaxTbl = _PtMaxSpdTblParam.nPanMaxTbl - (JS_SliderParam[0].position * _PtMaxSpdTblParam.nPanMaxTbl) / 65536;
+                    int TiltMaxTbl = _PtMaxSpdTblParam.nTiltMaxTbl - (JS_SliderParam[0].position * _PtMaxSpdTblParam.nTiltMaxTbl) / 65536;
                     if (JS_SliderParam[0].changed)
                     {
                         JoyStick_SLIDERcal = PanMaxTbl.ToString() + ", " + TiltMaxTbl.ToString();
@@ -150,28 +150,28 @@ namespace PTX_control
                         {
                             pan_speed_high_cal = Convert.ToInt32(JoyStick_PanSpeedHigh);
                         }
-                        Conv_JoyStickPosToPTSpeed(pan_speed_high_cal, 1, JoyStick_Offset, JS_Xparam.position, ref speed, ref forward);
+                        Conv_JoyStickPosToPTSpeed(pan_speed_high_cal, JoyStick_SpeedLow, JoyStick_Offset, JS_Xparam.position, ref speed, ref forward);
                         JoyStick_Xcal = ((speed != 0) ? ((forward) ? "-" : "+") : "") + speed.ToString();
                         if (speed == 0)
                         {
-                            if (JoyStick_PanMode != 0)    // 停止
+                            if (JoyStick_PanMode != STOP)    // 停止
                             {
                                 send_cmd = true;
-                                JoyStick_PanMode = 0;
+                                JoyStick_PanMode = STOP;
                                 JoyStick_PanSpeed = 0;
                             }
                         }
-                        else if ((JoyStick_PanMode != ((forward) ? 1 : 2))
+                        else if ((JoyStick_PanMode != ((forward) ? LEFT : RIGHT))
                             || (JoyStick_PanSpeed != speed))
                         {
                             send_cmd = true;
                             if (Properties.Settings.Default.JsPanDirNormal)
                             {
-                                JoyStick_PanMode = (forward) ? 1 : 2;
+                                JoyStick_PanMode = (forward) ? LEFT : RIGHT;
                             }
                             else
                             {
-                                JoyStick_PanMode = (forward) ? 2 : 1;
+                                JoyStick_PanMode = (forward) ? RIGHT : LEFT;
                             }
                             JoyStick_PanSpeed = speed;
                         }
@@ -183,43 +183,43 @@ namespace PTX_control
                         {
                             tilt_speed_high_cal = Convert.ToInt32(JoyStick_TiltSpeedHigh);
                         }
-                        Conv_JoyStickPosToPTSpeed(tilt_speed_high_cal, 1, JoyStick_Offset, JS_Yparam.position, ref speed, ref forward);
+                        Conv_JoyStickPosToPTSpeed(tilt_speed_high_cal, JoyStick_SpeedLow, JoyStick_Offset, JS_Yparam.position, ref speed, ref forward);
                         JoyStick_Ycal = ((speed != 0) ? ((forward) ? "-" : "+") : "") + speed.ToString();
                         if (speed == 0)
                         {
-                            if (JoyStick_TiltMode != 0)    // 停止
+                            if (JoyStick_TiltMode != STOP)    // 停止
                             {
                                 send_cmd = true;
-                                JoyStick_TiltMode = 0;
+                                JoyStick_TiltMode = STOP;
                                 JoyStick_TiltSpeed = 0;
                             }
                         }
-                        else if ((JoyStick_TiltMode != ((forward) ? 1 : 2))
+                        else if ((JoyStick_TiltMode != ((forward) ? UP : DOWN))
                             || (JoyStick_TiltSpeed != speed))
                         {
                             send_cmd = true;
                             if (Properties.Settings.Default.JsTiltDirNormal)
                             {
-                                JoyStick_TiltMode = (forward) ? 1 : 2;
+                                JoyStick_TiltMode = (forward) ? UP : DOWN;
                             }
                             else
                             {
-                                JoyStick_TiltMode = (forward) ? 2 : 1;
+                                JoyStick_TiltMode = (forward) ? DOWN : UP;
                             }
                             JoyStick_TiltSpeed = speed;
                         }
                     }
                     if (JS_RZparam.changed)
                     {
-                        Conv_JoyStickPosToPTSpeed(15, 1, JoyStick_Offset, JS_RZparam.position, ref speed, ref forward);
+                        Conv_JoyStickPosToPTSpeed(JoyStick_SpeedHigh, JoyStick_SpeedLow, JoyStick_Offset, JS_RZparam.position, ref speed, ref forward);
                         JoyStick_RZcal = ((forward) ? "+" : "-") + speed.ToString();
                     }
                     if (origin_button != origin_button_none)
                     {
                         if (JS_BtnParam[origin_button].pushed)
                         {
-                            JoyStick_PanMode = 0;
-                            JoyStick_TiltMode = 0;
+                            JoyStick_PanMode = STOP;
+                            JoyStick_TiltMode = STOP;
                             JoyStick_PanSpeed = 0;
                             JoyStick_TiltSpeed = 0;
                             if (origin_req_wait_flag == false)
@@ -231,8 +231,8 @@ namespace PTX_control
                             if ((origin_req_start_tick != -1)
                                 && ((Environment.TickCount - origin_req_start_tick) > 1000))
                             {
-                                JoyStick_PanMode = 3;
-                                JoyStick_TiltMode = 3;
+                                JoyStick_PanMode = HOME;
+                                JoyStick_TiltMode = HOME;
                                 send_cmd = true;
                                 origin_req_start_tick = -1;
                             }
@@ -241,16 +241,15 @@ namespace PTX_control
                         {
                             origin_req_wait_flag = false;
                             origin_req_start_tick = -1;
-                            if ((JoyStick_PanMode == 3) || (JoyStick_TiltMode == 3))
+                            if ((JoyStick_PanMode == HOME) || (JoyStick_TiltMode == HOME))
                             {
-                                JoyStick_PanMode = 0;
-                                JoyStick_TiltMode = 0;
+                                JoyStick_PanMode = STOP;
+                                JoyStick_TiltMode = STOP;
                             }
                         }
                     }
                     if (_IsConnect)
                     {
-                        PtCurrent_Param pt_current_param_temp = new PtCurrent_Param();
                         if (send_cmd == true)
                         {
                             PtTriggerMove(JoyStick_PanMode, JoyStick_TiltMode, JoyStick_PanSpeed, JoyStick_TiltSpeed);
@@ -263,9 +262,9 @@ namespace PTX_control
                 }
                 catch (Microsoft.DirectX.DirectInput.InputLostException)
                 {
-                    JoyStick_PanMode = 0;
+                    JoyStick_PanMode = STOP;
                     JoyStick_PanSpeed = 0;
-                    JoyStick_TiltMode = 0;
+                    JoyStick_TiltMode = STOP;
                     JoyStick_TiltSpeed = 0;
                     PtTriggerMove(JoyStick_PanMode, JoyStick_TiltMode, JoyStick_PanSpeed, JoyStick_TiltSpeed);
                     joyStickEnable = false;
@@ -333,7 +332,7 @@ namespace PTX_control
             byte trigpara1;
             byte panspeed;
             byte tiltspeed;
-            trigpara1 = (byte)(0x44 | ((pan_mode & 0x03) << 4) | (tilt_mode & 0x03));
+            trigpara1 = (byte)(HANDLE_TRIG_VALID | ((pan_mode & 0x03) << 4) | (tilt_mode & 0x03));
             PtCurrent_Param pt_status_temp = new PtCurrent_Param();
             panspeed = (byte)pan_speed;
             tiltspeed = (byte)tilt_speed;
