@@ -331,9 +331,9 @@ namespace PTX_control
 
             int retry = 5;
             while (true) {
-                string ModelName = "", Verres = "";
+                string majorVersion = "", minorVersion = "";
 
-                if (ObleDor.Lanviza_Cmd.get_version(ref ModelName, ref Verres))
+                if (ObleDor.Lanviza_Cmd.get_version(ref majorVersion, ref minorVersion))
                 {
                     break;
                 }
