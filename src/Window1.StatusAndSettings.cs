@@ -124,12 +124,12 @@ namespace PTX_control
 
         public void UpdateJoyStick()
         {
-            if (PTX_control.Properties.Settings.Default.JsPanMaxSpeed < 1 || PTX_control.Properties.Settings.Default.JsPanMaxSpeed > (int)_PtMaxSpdTblParam.nPanMaxTbl)
+            if (PTX_control.Properties.Settings.Default.JsPanMaxSpeed < 1 || PTX_control.Properties.Settings.Default.JsPanMaxSpeed > _PtMaxSpdTblParam.nPanMaxTbl)
                 JoyStick_PanSpeedHigh = _PtMaxSpdTblParam.nPanMaxTbl;
             else
                 JoyStick_PanSpeedHigh = (byte)PTX_control.Properties.Settings.Default.JsPanMaxSpeed;
 
-            if (PTX_control.Properties.Settings.Default.JsTiltMaxSpeed < 1 || PTX_control.Properties.Settings.Default.JsTiltMaxSpeed > (int)_PtMaxSpdTblParam.nTiltMaxTbl)
+            if (PTX_control.Properties.Settings.Default.JsTiltMaxSpeed < 1 || PTX_control.Properties.Settings.Default.JsTiltMaxSpeed > _PtMaxSpdTblParam.nTiltMaxTbl)
                 JoyStick_TiltSpeedHigh = _PtMaxSpdTblParam.nTiltMaxTbl;
             else
                 JoyStick_TiltSpeedHigh = (byte)PTX_control.Properties.Settings.Default.JsTiltMaxSpeed;
@@ -473,8 +473,6 @@ namespace PTX_control
 
         // End of Status Text
 
-        // Transfer Part
-
         public string PanStatusStr
         {
             get
@@ -577,8 +575,6 @@ namespace PTX_control
             }
         }
 
-        // End of Transfer Part
-
         // Stall Gaurd Parts
         public Brush PanSGStatus_Color
         {
@@ -679,8 +675,6 @@ namespace PTX_control
 
         // End of CAM Control
 
-        // Tabs Row
-
         public bool TabItemEnable
         {
             get { return true; }
@@ -692,17 +686,13 @@ namespace PTX_control
             {
                 if (init_flag == true)
                 {
-                    if (JoyStick_PanMode != 0 || JoyStick_TiltMode != 0)
+                    if (JoyStick_PanMode != STOP || JoyStick_TiltMode != STOP)
                         return false;
                 }
 
                 return true;
             }
         }
-
-        // End of Tab Row
-
-        // Panel Row
 
         private void btn_FactoryReset_Click(object sender, RoutedEventArgs e)
         {
@@ -883,13 +873,13 @@ namespace PTX_control
                 Reconnect_request(Lanviza_Cmd.get_com_result());
             }
 
-            if (pan_mode != 15)
+            if (pan_mode != (byte)cmd_code.PT_MOVE_RANGE_NOT_CHANGED)
             {
                 this._PanRightPos = _PtMovRangeParam.nPanRightPos;
                 this._PanLeftPos = _PtMovRangeParam.nPanLeftPos;
             }
 
-            if (tilt_mode != 15)
+            if (tilt_mode != (byte)cmd_code.PT_MOVE_RANGE_NOT_CHANGED)
             {
                 this._TiltUpPos = _PtMovRangeParam.nTiltUpPos;
                 this._TiltDownPos = _PtMovRangeParam.nTiltDownPos;
