@@ -30,40 +30,40 @@ namespace PTX_control
                 switch (btn.Name)
                 {
                     case "btn_pt_move_tl":      //左上
-                        byPanMode = (byte)(LEFT);
-                        byTiltMode = (byte)(UP);
+                        byPanMode = LEFT;
+                        byTiltMode = UP;
                         break;
                     case "btn_pt_move_l":       //左
-                        byPanMode = (byte)(LEFT);
-                        byTiltMode = (byte)(STOP);
+                        byPanMode = LEFT;
+                        byTiltMode = STOP;
                         break;
                     case "btn_pt_move_bl":      //左下
-                        byPanMode = (byte)(LEFT);
-                        byTiltMode = (byte)(DOWN);
+                        byPanMode = LEFT;
+                        byTiltMode = DOWN;
                         break;
                     case "btn_pt_move_b":       //下
-                        byPanMode = (byte)(STOP);
-                        byTiltMode = (byte)(DOWN);
+                        byPanMode = STOP;
+                        byTiltMode = DOWN;
                         break;
                     case "btn_pt_move_br":      //右下
-                        byPanMode = (byte)(RIGHT);
-                        byTiltMode = (byte)(DOWN);
+                        byPanMode = RIGHT;
+                        byTiltMode = DOWN;
                         break;
                     case "btn_pt_move_r":       //右
-                        byPanMode = (byte)(RIGHT);
-                        byTiltMode = (byte)(STOP);
+                        byPanMode = RIGHT;
+                        byTiltMode = STOP;
                         break;
                     case "btn_pt_move_tr":      //右上
-                        byPanMode = (byte)(RIGHT);
-                        byTiltMode = (byte)(UP);
+                        byPanMode = RIGHT;
+                        byTiltMode = UP;
                         break;
                     case "btn_pt_move_t":       //上
-                        byPanMode = (byte)(STOP);
-                        byTiltMode = (byte)(UP);
+                        byPanMode = STOP;
+                        byTiltMode = UP;
                         break;
                     case "btn_pt_move_c":
-                        byPanMode = (byte)(HOME);
-                        byTiltMode = (byte)(HOME);
+                        byPanMode = HOME;
+                        byTiltMode = HOME;
                         break;
                     case "btn_pt_move_uhp":
                         break;
@@ -84,7 +84,7 @@ namespace PTX_control
 
                     _PtTrigParam.nPan = (byte)(PAN_TILT_TRIG_VALID | byPanMode | byPanSpd);
                     _PtTrigParam.nTilt = (byte)(PAN_TILT_TRIG_VALID | byTiltMode | byTiltSpd);
-                    _PtTrigParam.nRoll = (byte)0;
+                    _PtTrigParam.nRoll = 0;
 
                     //--------------
                     // トリガ情報コマンド送信
@@ -128,8 +128,8 @@ namespace PTX_control
             || (btn.Name == "btn_pt_move_uhp2")
                 )
             {
-                    PanMode = (byte)(STOP);
-                    TiltMode = (byte)(STOP);
+                    PanMode = STOP;
+                    TiltMode = STOP;
                     return;
             }
 
@@ -139,8 +139,8 @@ namespace PTX_control
                 // スレッド処理を停止
                 PollingThreadPause();
 
-                PanMode = (byte)(STOP);
-                TiltMode = (byte)(STOP);
+                PanMode = STOP;
+                TiltMode = STOP;
 
                 bool _rc = false;
 
@@ -438,7 +438,7 @@ namespace PTX_control
                         }
                         //--------------
                         // PTプリセット制御
-                        bool _rc = Lanviza_Cmd.set_pt_move_preset((byte)preset, (byte)(speed));
+                        bool _rc = Lanviza_Cmd.set_pt_move_preset((byte)preset, speed);
                         if (!_rc)
                         {
                             disp_info("move Preset Pos. : Failed (" + Lanviza_Cmd.get_com_result_msg() + ")", Brushes.Blue);
@@ -514,8 +514,8 @@ namespace PTX_control
             }
             else
             {
-                float pan_com_pos = (float)pre_pan * (float)(_PtMotorParam.nPanStepAngle) / (float)(_PtMotorParam.nPanGearRatio) / 1000;
-                float tilt_com_pos = (float)pre_tilt * (float)(_PtMotorParam.nTiltStepAngle) / (float)(_PtMotorParam.nTiltGearRatio) / 1000;
+                float pan_com_pos = (float)pre_pan * _PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000;
+                float tilt_com_pos = (float)pre_tilt * _PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000;
                 pan_pos = pan_com_pos.ToString("F2");
                 tilt_pos = tilt_com_pos.ToString("F2");
             }
@@ -1118,8 +1118,8 @@ namespace PTX_control
 
         public bool PtrExPanSwitch
         {
-            set { _PtrExMotorFlag &= ~(0x01); _PtrExMotorFlag |= (value == true) ? (Byte)(0x01) : (byte)(0x00); OnPropertyChanged("PtrExPanSwitch"); }
-            get { return ((_PtrExMotorFlag & (Byte)(0x01)) == (Byte)(0x01)); }
+            set { _PtrExMotorFlag &= ~(0x01); _PtrExMotorFlag |= (value == true) ? 0x01 : 0x00; OnPropertyChanged("PtrExPanSwitch"); }
+            get { return ((_PtrExMotorFlag & 0x01) == 0x01); }
         }
 
 
