@@ -477,33 +477,33 @@ namespace PTX_control
             switch(target_type)
             {
                 case TargetType.PTLAN50:
-                    PtMaxSpeed = (decimal)_PtMaxSpdTblParam.nPanMaxTbl;
+                    PtMaxSpeed = _PtMaxSpdTblParam.nPanMaxTbl;
                     OnPropertyChanged("PtMaxSpeed");
 
-                    TiltSpeed = (decimal)_PtSpeedParam.nTiltSpeed;
-                    PanSpeed = (decimal)_PtSpeedParam.nPanSpeed;
+                    TiltSpeed = _PtSpeedParam.nTiltSpeed;
+                    PanSpeed = _PtSpeedParam.nPanSpeed;
 
                     OnPropertyChanged("PanSpeed");
                     OnPropertyChanged("TiltSpeed");
 
-                    PosMoveSpeed = (decimal)_PtSpeedParam.nPanSpeed;
+                    PosMoveSpeed = _PtSpeedParam.nPanSpeed;
                     OnPropertyChanged("PosMoveSpeed");
 
-                    PresetMoveSpeed = (decimal)_PtSpeedParam.nPanSpeed;
+                    PresetMoveSpeed = _PtSpeedParam.nPanSpeed;
                     OnPropertyChanged("PresetMoveSpeed");
 
                     break;
                 default:
-                    TiltSpeed = (decimal)(16-_PtSpeedParam.nTiltSpeed);
-                    PanSpeed = (decimal)(16-_PtSpeedParam.nPanSpeed);
+                    TiltSpeed = 16-_PtSpeedParam.nTiltSpeed;
+                    PanSpeed = 16-_PtSpeedParam.nPanSpeed;
 
                     OnPropertyChanged("PanSpeed");
                     OnPropertyChanged("TiltSpeed");
 
-                    PosMoveSpeed = (decimal)(16 - _PtSpeedParam.nPanSpeed);
+                    PosMoveSpeed = 16 - _PtSpeedParam.nPanSpeed;
                     OnPropertyChanged("PosMoveSpeed");
 
-                    PresetMoveSpeed = (decimal)(16 - _PtSpeedParam.nPanSpeed);
+                    PresetMoveSpeed = 16 - _PtSpeedParam.nPanSpeed;
                     OnPropertyChanged("PresetMoveSpeed");
 
                     _PtTrigParam.nPan = 0;
@@ -635,7 +635,7 @@ namespace PTX_control
 
         public decimal PtMinSpeed
         {
-            get { return (decimal) 1; }
+            get { return 1; }
         }
 
         public decimal PosMoveSpeed
@@ -733,7 +733,7 @@ namespace PTX_control
             get { return _PanButtonSpeed[0]; }
             set
             {
-                _PanButtonSpeed[0] = (byte)value;
+                _PanButtonSpeed[0] = value;
                 OnPropertyChanged("PanButton1Speed");
             }
         }
@@ -743,7 +743,7 @@ namespace PTX_control
             get { return _PanButtonSpeed[1]; }
             set
             {
-                _PanButtonSpeed[1] = (byte)value;
+                _PanButtonSpeed[1] = value;
                 OnPropertyChanged("PanButton2Speed");
             }
         }
@@ -754,7 +754,7 @@ namespace PTX_control
             get { return _PanButtonSpeed[2]; }
             set
             {
-                _PanButtonSpeed[2] = (byte)value;
+                _PanButtonSpeed[2] = value;
                 OnPropertyChanged("PanButton3Speed");
             }
         }
@@ -764,7 +764,7 @@ namespace PTX_control
             get { return _PanButtonSpeed[3]; }
             set
             {
-                _PanButtonSpeed[3] = (byte)value;
+                _PanButtonSpeed[3] = value;
                 OnPropertyChanged("PanButton4Speed");
             }
         }
@@ -774,7 +774,7 @@ namespace PTX_control
             get { return _TiltButtonSpeed[0]; }
             set
             {
-                _TiltButtonSpeed[0] = (byte)value;
+                _TiltButtonSpeed[0] = value;
                 OnPropertyChanged("TiltButton1Speed");
             }
         }
@@ -784,7 +784,7 @@ namespace PTX_control
             get { return _TiltButtonSpeed[1]; }
             set
             {
-                _TiltButtonSpeed[1] = (byte)value;
+                _TiltButtonSpeed[1] = value;
                 OnPropertyChanged("TiltButton2Speed");
             }
         }
@@ -795,7 +795,7 @@ namespace PTX_control
             get { return _TiltButtonSpeed[2]; }
             set
             {
-                _TiltButtonSpeed[2] = (byte)value;
+                _TiltButtonSpeed[2] = value;
                 OnPropertyChanged("TiltButton3Speed");
             }
         }
@@ -805,7 +805,7 @@ namespace PTX_control
             get { return _TiltButtonSpeed[3]; }
             set
             {
-                _TiltButtonSpeed[3] = (byte)value;
+                _TiltButtonSpeed[3] = value;
                 OnPropertyChanged("TiltButton4Speed");
             }
         }
@@ -831,7 +831,7 @@ namespace PTX_control
                 }
                 else
                 {
-                    return ((float)_PanPosRangeMax * (float)_PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio/1000).ToString("F2");
+                    return ((float)_PanPosRangeMax * _PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio/1000).ToString("F2");
                 }
             }
         }
@@ -857,7 +857,7 @@ namespace PTX_control
                 }
                 else
                 {
-                    return ((float)_PanPosRangeMin * (float)_PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
+                    return ((float)_PanPosRangeMin * _PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
                 }
             }
         }
@@ -910,7 +910,7 @@ namespace PTX_control
                 }
                 else
                 {
-                    return ((float)_PanLeftPos * (float)_PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
+                    return ((float)_PanLeftPos * _PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
                 }
             }
             set
@@ -928,7 +928,7 @@ namespace PTX_control
                 }
                 else
                 {
-                    return ((float)_PanRightPos * (float)_PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
+                    return ((float)_PanRightPos * _PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
                 }
 
             }
@@ -942,7 +942,7 @@ namespace PTX_control
             get
             {
                 {
-                    return ((float)_PanLeftPos * (float)_PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
+                    return ((float)_PanLeftPos * _PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
                 }
             }
         }
@@ -952,7 +952,7 @@ namespace PTX_control
             get
             {
                 {
-                    return ((float)_PanRightPos * (float)_PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
+                    return ((float)_PanRightPos * _PtMotorParam.nPanStepAngle / _PtMotorParam.nPanGearRatio / 1000).ToString("F2");
                 }
             }
         }
@@ -979,7 +979,7 @@ namespace PTX_control
                 }
                 else
                 {
-                    return ((float)_TiltPosRangeMax * (float)_PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
+                    return ((float)_TiltPosRangeMax * _PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
                 }
             }
         }
@@ -1005,7 +1005,7 @@ namespace PTX_control
                 }
                 else
                 {
-                    return ((float)_TiltPosRangeMin * (float)_PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
+                    return ((float)_TiltPosRangeMin * _PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
                 }
 
             }
@@ -1059,7 +1059,7 @@ namespace PTX_control
                 }
                 else
                 {
-                    return ((float)_TiltDownPos * (float)_PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
+                    return ((float)_TiltDownPos * _PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
                 }
 
             }
@@ -1078,7 +1078,7 @@ namespace PTX_control
                 }
                 else
                 {
-                    return ((float)_TiltUpPos * (float)_PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
+                    return ((float)_TiltUpPos * _PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
                 }
 
             }
@@ -1094,7 +1094,7 @@ namespace PTX_control
             get
             {
                 {
-                    return ((float)_TiltDownPos * (float)_PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
+                    return ((float)_TiltDownPos * _PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
                 }
             }
         }
@@ -1104,7 +1104,7 @@ namespace PTX_control
             get
             {
                 {
-                    return ((float)_TiltUpPos * (float)_PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
+                    return ((float)_TiltUpPos * _PtMotorParam.nTiltStepAngle / _PtMotorParam.nTiltGearRatio / 1000).ToString("F2");
                 }
             }
         }
