@@ -64,7 +64,7 @@ namespace PTX_control
 			if (!EepAddress_valid) { return; }
 			if (EepSize_valid) { num = EepSize; }
 
-			Lanviza_Cmd.read_eeprom(EepAddress, (Byte)num, _EEPROM_Param.nData);
+			Lanviza_Cmd.read_eeprom(EepAddress, num, _EEPROM_Param.nData);
 
 			string str = "";
 			for (int i = 0; i < num; i++)
@@ -72,7 +72,7 @@ namespace PTX_control
 				if ((i % 16) == 0)
 				{
 					str += Environment.NewLine;
-					str += ((int)EepAddress + i).ToString("X04") + " : ";
+					str += (EepAddress + i).ToString("X04") + " : ";
 				}
 				str += _EEPROM_Param.nData[i].ToString("X02");
 				str += " ";
@@ -120,7 +120,7 @@ namespace PTX_control
 					_EEPROM_Param.nData[i] = (Byte)i;
 				}
 			}
-			Lanviza_Cmd.write_eeprom(_EEPROM_Param.nAddress, (Byte)_EEPROM_Param.nSize, _EEPROM_Param.nData);
+			Lanviza_Cmd.write_eeprom(_EEPROM_Param.nAddress, _EEPROM_Param.nSize, _EEPROM_Param.nData);
 
 
 			string str = "";
@@ -129,7 +129,7 @@ namespace PTX_control
 				if ((i % 16) == 0)
 				{
 					str += Environment.NewLine;
-					str += ((int)EepAddress + i).ToString("X04") + " : ";
+					str += (EepAddress + i).ToString("X04") + " : ";
 				}
 				str += _EEPROM_Param.nData[i].ToString("X02");
 				str += " ";
@@ -187,7 +187,7 @@ namespace PTX_control
 			uint[] calc = new uint[16];
 			int num = 1;
 
-			EepAddress_valid = PurseTextToData(tb.Text, calc, ref num);
+			EepAddress_valid = ParseTextToData(tb.Text, calc, ref num);
 			if (!EepAddress_valid){ return; }
 			if (calc[0] > 65535)
 			{
@@ -207,7 +207,7 @@ namespace PTX_control
 
 			uint[] calc = new uint[16];
 			int num = 1;
-			EepSize_valid = PurseTextToData(tb.Text, calc, ref num);
+			EepSize_valid = ParseTextToData(tb.Text, calc, ref num);
 			if (!EepSize_valid){ return; }
 			if (calc[0] > 255)
 			{
@@ -227,10 +227,10 @@ namespace PTX_control
 
 			uint[] calc = new uint[16];
 			int num = 16;
-			EepData_valid = PurseTextToData(tb.Text, calc, ref num);
+			EepData_valid = ParseTextToData(tb.Text, calc, ref num);
 			if (!EepData_valid){ return; }
 			EepDataSize = (byte)num;
-			for (int i = 0; i < (int)EepDataSize; i++)
+			for (int i = 0; i < EepDataSize; i++)
 			{
 				if (calc[i] > 255) 
 				{
@@ -241,7 +241,7 @@ namespace PTX_control
 			}
 		}
 
-		private bool PurseTextToData(string data_str, uint[] data, ref int data_len)
+		private bool ParseTextToData(string data_str, uint[] data, ref int data_len)
 		{
 			string sdata = data_str.Trim();
 			string sdata_wk = "";
@@ -286,15 +286,15 @@ namespace PTX_control
 					{
                         if (str[n] >= 0x30 && str[n] <= 0x39)
                         {
-                            num += (uint)(((int)str[n] - 0x30) * pwr);
+                            num += (uint)((str[n] - 0x30) * pwr);
                         }
                         else if (str[n] >= 0x41 && str[n] <= 0x46)
                         {
-                            num += (uint)(((int)str[n] - 0x41 + 10) * pwr);
+                            num += (uint)((str[n] - 0x41 + 10) * pwr);
                         }
                         else if (str[n] >= 0x61 && str[n] <= 0x66)
                         {
-                            num += (uint)(((int)str[n] - 0x61 + 10) * pwr);
+                            num += (uint)((str[n] - 0x61 + 10) * pwr);
                         }
                         else
                         {
@@ -422,20 +422,20 @@ namespace PTX_control
 			switch (btn.Name)
 			{
 				case "btnPanSpeedHigh":
-					ucJSPanMaxSpeed.Value = (decimal)_PtMaxSpdTblParam.nPanMaxTbl;
+					ucJSPanMaxSpeed.Value = _PtMaxSpdTblParam.nPanMaxTbl;
 					break;
 				case "btnPanSpeedMid":
-					ucJSPanMaxSpeed.Value = (decimal)(_PtMaxSpdTblParam.nPanMaxTbl >> 1);
+					ucJSPanMaxSpeed.Value = _PtMaxSpdTblParam.nPanMaxTbl >> 1;
 					break;
 				case "btnPanSpeedSlow":
 					ucJSPanMaxSpeed.Value = 1;
 					break;
 
 				case "btnTiltSpeedHigh":
-					ucJSTiltMaxSpeed.Value = (decimal)_PtMaxSpdTblParam.nTiltMaxTbl;
+					ucJSTiltMaxSpeed.Value = _PtMaxSpdTblParam.nTiltMaxTbl;
 					break;
 				case "btnTiltSpeedMid":
-					ucJSTiltMaxSpeed.Value = (decimal)(_PtMaxSpdTblParam.nTiltMaxTbl >> 1);
+					ucJSTiltMaxSpeed.Value = _PtMaxSpdTblParam.nTiltMaxTbl >> 1;
 					break;
 				case "btnTiltSpeedSlow":
 					ucJSTiltMaxSpeed.Value = 1;
@@ -590,7 +590,7 @@ namespace PTX_control
 			int data_num = 1;
 			if (!string.IsNullOrEmpty(tb.Text))
 			{
-				valid = PurseTextToData(tb.Text, calc, ref data_num);
+				valid = ParseTextToData(tb.Text, calc, ref data_num);
 			}
 
 			switch (tb.Name)
@@ -624,8 +624,8 @@ namespace PTX_control
 			for (int i = 0; i < jsb.getJoyStickNumberButtons(); i++){ JS_BtnParam[i] = new JoystickButton_Param(); }
 			JS_PovParam = new JoystickPov_Param[jsb.getJoyStickNumberPointOfViews()];
 			for (int i = 0; i < jsb.getJoyStickNumberPointOfViews(); i++){ JS_PovParam[i] = new JoystickPov_Param(); }
-			JS_SliderParam = new JoystickAxes_Param[2];
-			for (int i = 0; i < 2; i++){ JS_SliderParam[i] = new JoystickAxes_Param(); }
+			JS_SliderParam = new JoystickAxes_Param[JS_SliderNumber];
+			for (int i = 0; i < JS_SliderNumber; i++){ JS_SliderParam[i] = new JoystickAxes_Param(); }
 
 			if(jsb.getJoyStickNumberButtons() > origin_button_1st)
 			{
