@@ -348,7 +348,7 @@ namespace PTX_control
             int param_num = 0;   //コマンドの数
             short[] com_param = new short[ComPlayer.comParamMaxNum]; //コマンドの中身
 
-            int errorCounter = 0;   //コマンド行のカウンタ
+            int comLineCounter = 0;   //コマンド行のカウンタ
             playCmd mode;
 
             try
@@ -367,11 +367,11 @@ namespace PTX_control
                         {
                             break;
                         }
-                        mode = purseCom(comStr, ref time, ref param_num, com_param);
+                        mode = parseCom(comStr, ref time, ref param_num, com_param);
 
                         if (mode != playCmd.PLAY_COM_ERROR && mode != playCmd.PLAY_COM_NONE)
                         {
-                            errorCounter++;
+                            comLineCounter++;
                         }
                     }
 
@@ -385,7 +385,7 @@ namespace PTX_control
             }
 
             //コマンド行が一行もなかったらエラー
-            if (errorCounter == 0)
+            if (comLineCounter == 0)
             {
                 logOutHandler(logOut_LogData, "[ERROR] コマンドファイルではありません" + Environment.NewLine);
                 return false;
@@ -473,7 +473,7 @@ namespace PTX_control
 
             for (int i = 0; i <= comCommentLine && i < playComList.Count; i++)
             {
-                playCmd mode = purseCom((string)playComList[i], ref time, ref param_num, com_param);    //文字列をコマンドに解析
+                playCmd mode = parseCom((string)playComList[i], ref time, ref param_num, com_param);    //文字列をコマンドに解析
 
                 if (mode == playCmd.PLAY_COM_START)
                 {
@@ -512,7 +512,7 @@ namespace PTX_control
         /// <param name="param_num">出力 パラメータ数</param>
         /// <param name="com_param">出力 パラメータ配列</param>
         /// <returns>解析結果</returns>
-        public playCmd purseCom(string com_str, ref UInt32 time, ref int param_num, short[] com_param)
+        public playCmd parseCom(string com_str, ref UInt32 time, ref int param_num, short[] com_param)
         {
             ArrayList strList = new ArrayList();            //文字列リスト
 
@@ -575,10 +575,9 @@ namespace PTX_control
                 //2個目以降はパラメータ
                 param_num = 0;
 
-                int headerNum = comHeaderNum;
-                int endParam = headerNum + comParamMaxNum;
+                int endParam = comHeaderNum + comParamMaxNum;
 
-                for (int i = headerNum; i < (strList.Count > endParam ? endParam : strList.Count); i++)
+                for (int i = comHeaderNum; i < (strList.Count > endParam ? endParam : strList.Count); i++)
                 {
                     com_param[param_num] = Convert.ToInt16(strList[i]);
                     param_num++;
@@ -630,7 +629,7 @@ namespace PTX_control
                     continue;
                 }
 
-                mode = purseCom((string)playComList[com_counter], ref time, ref param_num, com_param);    //文字列をコマンドに解析
+                mode = parseCom((string)playComList[com_counter], ref time, ref param_num, com_param);    //文字列をコマンドに解析
 
                 // コマンドがSTOP
                 if (mode == playCmd.PLAY_COM_STOP)

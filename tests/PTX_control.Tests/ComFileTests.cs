@@ -23,12 +23,12 @@ namespace PTX_control.Tests
             int param_num = 0;
             short[] param = new short[ComPlayer.comParamMaxNum];
 
-            Assert.Equal(playCmd.PLAY_COM_TRIG, player.purseCom("   1000, TRIG,1,15,2,10", ref time, ref param_num, param));
+            Assert.Equal(playCmd.PLAY_COM_TRIG, player.parseCom("   1000, TRIG,1,15,2,10", ref time, ref param_num, param));
             Assert.Equal(1000u, time);
             Assert.Equal(4, param_num);
             Assert.Equal(new short[] { 1, 15, 2, 10 }, param.Take(4).ToArray());
 
-            Assert.Equal(playCmd.PLAY_COM_START, player.purseCom("0,START,1,15,2,10,-2000,-1000", ref time, ref param_num, param));
+            Assert.Equal(playCmd.PLAY_COM_START, player.parseCom("0,START,1,15,2,10,-2000,-1000", ref time, ref param_num, param));
             Assert.Equal(6, param_num);
             Assert.Equal(new short[] { 1, 15, 2, 10, -2000, -1000 }, param);
         }
@@ -43,7 +43,7 @@ namespace PTX_control.Tests
         {
             uint time = 0;
             int param_num = 0;
-            Assert.Equal(expected, player.purseCom(line, ref time, ref param_num, new short[ComPlayer.comParamMaxNum]));
+            Assert.Equal(expected, player.parseCom(line, ref time, ref param_num, new short[ComPlayer.comParamMaxNum]));
         }
 
         [Fact]
