@@ -57,8 +57,7 @@ namespace PTX_control
         public object Convert(object value, Type targetType,
                               object parameter, System.Globalization.CultureInfo culture)
         {
-            bool b = (bool)value;
-            return !b;
+            return !(bool)value;
         }
 
         public object ConvertBack(object value, Type targetType,
@@ -76,8 +75,7 @@ namespace PTX_control
         public object Convert(object value, Type targetType,
                               object parameter, System.Globalization.CultureInfo culture)
         {
-            string s = value.ToString();
-            return s;
+            return value.ToString();
         }
 
         public object ConvertBack(object value, Type targetType,
