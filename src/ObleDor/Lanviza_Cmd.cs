@@ -830,7 +830,7 @@ namespace ObleDor
             byte[] sendStream = new byte[3];
             sendStream[0] = pan_ctrl;
             sendStream[1] = tilt_ctrl;
-            sendStream[2] = (byte)( 0x00 );
+            sendStream[2] = 0x00;
 
             sendResult = SetCommand( Cmd.COM_SET_PTR_TRIG, sendStream, ( uint )sendStream.Length, ref ack );
 
@@ -864,8 +864,8 @@ namespace ObleDor
                 sendStream[2] = (byte)(pan_pos & 0xff);
                 sendStream[3] = (byte)((tilt_pos >> 8) & 0xff);
                 sendStream[4] = (byte)(tilt_pos & 0xff);
-                sendStream[5] = (byte)(0x00);
-                sendStream[6] = (byte)(0x00);
+                sendStream[5] = 0x00;
+                sendStream[6] = 0x00;
 
                 sendResult = SetCommand( Cmd.COM_SET_PTR_POSMOVE, sendStream, length, ref ack );
             }
@@ -1145,7 +1145,7 @@ namespace ObleDor
 
             sendStream[0] = pan_speed;
             sendStream[1] = tilt_speed;
-            sendStream[2] = ( byte )( 0x00 );
+            sendStream[2] = 0x00;
 
             switch (cmdMode)
             {
@@ -1202,8 +1202,8 @@ namespace ObleDor
 
             if ( sendResult == Eval.OK && ack == 0x20 )
             {
-                pan_speed = (byte)rBuf[0];
-                tilt_speed = (byte)rBuf[1];
+                pan_speed = rBuf[0];
+                tilt_speed = rBuf[1];
             }
 
             if ( sendResult != Eval.OK || ack != 0x20 )

@@ -231,7 +231,7 @@ namespace ObleDor
 
             /* 通信ﾃﾞｰﾀを作成する */
             byte[] wBuf = new byte[len + 10];
-            byte BCC = (byte)0;
+            byte BCC = 0;
 
             var index = 0;
 
@@ -321,7 +321,7 @@ namespace ObleDor
                 {
                     return Eval.NG;
                 }
-                if (resp != (byte)0x20)
+                if (resp != 0x20)
                 {
                     return Eval.NG;
                 }
@@ -524,15 +524,15 @@ namespace ObleDor
 
         public static String ConvertToAckString(Byte ack_code)
         {
-            if (ack_code == (byte)0x20) return "ACK";
-            if (ack_code == (byte)0x41) return "NAK_BUSY";
-            if (ack_code == (byte)0x42) return "NAK_BCC";
-            if (ack_code == (byte)0x81) return "NAK_NO_CMD";
-            if (ack_code == (byte)0x82) return "NAK_INIT";
-            if (ack_code == (byte)0x83) return "NAK_STATE";
-            if (ack_code == (byte)0x84) return "NAK_LENGTH";
-            if (ack_code == (byte)0x85) return "NAK_PARAMETER";
-            if (ack_code == (byte)0x86) return "NAK_MOVE";
+            if (ack_code == 0x20) return "ACK";
+            if (ack_code == 0x41) return "NAK_BUSY";
+            if (ack_code == 0x42) return "NAK_BCC";
+            if (ack_code == 0x81) return "NAK_NO_CMD";
+            if (ack_code == 0x82) return "NAK_INIT";
+            if (ack_code == 0x83) return "NAK_STATE";
+            if (ack_code == 0x84) return "NAK_LENGTH";
+            if (ack_code == 0x85) return "NAK_PARAMETER";
+            if (ack_code == 0x86) return "NAK_MOVE";
 
             return "NAK_UnKnown";
         }
