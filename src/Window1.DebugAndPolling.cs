@@ -428,7 +428,7 @@ namespace PTX_control
 					ucJSPanMaxSpeed.Value = _PtMaxSpdTblParam.nPanMaxTbl >> 1;
 					break;
 				case "btnPanSpeedSlow":
-					ucJSPanMaxSpeed.Value = 1;
+					ucJSPanMaxSpeed.Value = JoyStick_SpeedLow;
 					break;
 
 				case "btnTiltSpeedHigh":
@@ -438,7 +438,7 @@ namespace PTX_control
 					ucJSTiltMaxSpeed.Value = _PtMaxSpdTblParam.nTiltMaxTbl >> 1;
 					break;
 				case "btnTiltSpeedSlow":
-					ucJSTiltMaxSpeed.Value = 1;
+					ucJSTiltMaxSpeed.Value = JoyStick_SpeedLow;
 					break;
 			}
 		}

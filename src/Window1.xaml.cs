@@ -153,11 +153,11 @@ namespace PTX_control
         private JoystickAxes_Param JS_Zparam = new JoystickAxes_Param();
         private JoystickAxes_Param JS_RZparam = new JoystickAxes_Param();
         private System.Diagnostics.Stopwatch PollingStopWatch = new System.Diagnostics.Stopwatch();
-        private byte JoyStick_PanSpeedHigh = 15;
-        private byte JoyStick_TiltSpeedHigh = 15;
+        private byte JoyStick_PanSpeedHigh = JoyStick_SpeedHigh;
+        private byte JoyStick_TiltSpeedHigh = JoyStick_SpeedHigh;
 
         private const int JS_SliderNumber = 2;
-        private int JoyStick_Offset = 4096;
+        private int JoyStick_Offset = JoyStick_Default_Offset;
 
         private int origin_req_start_tick = -1;
         private bool origin_req_wait_flag;
