@@ -487,7 +487,7 @@ namespace PTX_control
                 return false;
             }
 
-            if (param_num >= 4)
+            if (param_num >= 6)
             {
                 //ここで値をセットする。
                 pan_pos = com_param[4];
@@ -672,7 +672,7 @@ namespace PTX_control
                                 //Stop  pan_pos = 時間 false,  pan_pos = , tilt_pos =
                                 logOutHandler(logOut_LogData, String.Format("Stop({0,7})  pan_pos = {1}, tilt_pos = {2}", time, com_param[0], com_param[1]) + Environment.NewLine);
                             }
-                            else if (param_num >= 4)
+                            else if (param_num >= 6)
                             {
                                 //Stop  pan_pos = 時間 false,  pan_pos = , tilt_pos =
                                 logOutHandler(logOut_LogData, String.Format("Stop({0,7})  pan_pos = {1}, tilt_pos = {2}", time, com_param[4], com_param[5]) + Environment.NewLine);

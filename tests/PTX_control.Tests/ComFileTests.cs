@@ -65,6 +65,25 @@ namespace PTX_control.Tests
         }
 
         [Fact]
+        public void PlayerTakesNoPositionFromStartOrStopLineWithoutOne()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "0,START,1,15,2,10", "100,STOP,1,15,2,10" });
+            var logs = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var stopped = new ManualResetEventSlim();
+            player.LogOut += (time, text) => { logs.Enqueue(text); if (time == ComPlayer.logOut_StopMsg) stopped.Set(); };
+
+            typeof(ComPlayer).GetMethod("readFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(player, new object[] { file });
+            short pan_pos = 0, tilt_pos = 0;
+            Assert.False(player.playStartPos(ref pan_pos, ref tilt_pos));
+            player.playStart();
+
+            Assert.True(stopped.Wait(5000));
+            Assert.DoesNotContain(logs, text => text.Contains("pan_pos"));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void PlayerStoppedBeforeStopLinePlaysAgainFromStart()
         {
             string file = Path.GetTempFileName();
