@@ -201,6 +201,9 @@ namespace ObleDor
             catch ( Exception e )
             {
                 Console.WriteLine( "Unexpected exception : {0}", e.ToString() );
+
+                comResult = Eval.EXCEPTION;
+                comResultMsg = "connection error";
                 return Eval.EXCEPTION;
             }
 
@@ -253,6 +256,7 @@ namespace ObleDor
             {
                 Console.WriteLine( "Unexpected exception : {0}", e.ToString() );
 
+                comResult = Eval.EXCEPTION;
                 comResultMsg = "connection error";
                 return Eval.EXCEPTION;
             }

@@ -32,6 +32,26 @@ namespace PTX_control.Tests
         }
 
         [Fact]
+        public void SetCommandThatThrowsReportsTheException()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                Assert.True(Lanviza_Com.Open(ComDev.CONN_LAN, "127.0.0.1", (uint)((IPEndPoint)listener.LocalEndpoint).Port));
+                // Under Mono the send throws (its error box is WPF's, absent here), as a broken link does on Windows.
+                Assert.False(Lanviza_Cmd.set_pt_tally(true));
+                Assert.Equal(Eval.EXCEPTION, Lanviza_Cmd.get_com_result());
+                Assert.Equal("connection error", Lanviza_Cmd.get_com_result_msg());
+            }
+            finally
+            {
+                Lanviza_Com.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void FailureMessagesNameEachCode()
         {
             Assert.Equal("ACK", Lanviza_Com.ConvertToAckString(0x20));
