@@ -86,6 +86,10 @@ namespace PTX_control
             {
                 foreach (DeviceInstance devInst in deviceList)
                 {
+                    if (joystick != null)
+                    {
+                        joystick.Dispose();
+                    }
                     joystick = new Device(devInst.InstanceGuid);
                     joystick_name = devInst.InstanceName;
                     joystick_type = devInst.DeviceType;

@@ -50,7 +50,7 @@ namespace Microsoft.DirectX.DirectInput
         public int NumberPointOfViews { get; set; }
     }
 
-    public class Device
+    public class Device : IDisposable
     {
         public Device(Guid instanceGuid) { }
 
@@ -63,6 +63,9 @@ namespace Microsoft.DirectX.DirectInput
         public void Acquire() { }
 
         public void Poll() { }
+
+        /// <summary>The stand-in holds no native handle to release.</summary>
+        public void Dispose() { }
     }
 
     public struct JoystickState
