@@ -187,6 +187,7 @@ namespace PTX_control
             tabPTRex.Visibility = System.Windows.Visibility.Hidden;
             tabPtPlayer.Visibility = System.Windows.Visibility.Hidden;
             tabCamCtrl.Visibility = System.Windows.Visibility.Hidden;
+            PollingThreadInit();
             try
             {
                 JoyStickInit();
@@ -195,8 +196,8 @@ namespace PTX_control
                 System.Windows.MessageBox.Show("予期せぬエラーが発生しました" + System.Environment.NewLine +
                                     "DirectX 9をインストールしてください", "エラー発生");
                 Close();
+                return;
             }
-            PollingThreadInit();
             reconnectionDelegate = new ReconnectionDelegate(Reconnect_request);
             PollingThreadStart();
         }
