@@ -1010,7 +1010,7 @@ namespace PTX_control
             {
                 if (PosValuePulse == false)
                 {
-                    if ((key == Key.OemComma) || (key == Key.OemPeriod) || (key == Key.Decimal))
+                    if ((key == Key.OemPeriod) || (key == Key.Decimal))
                     {
                         string curtext = tb.Text.Trim();
                         int count = 0;
