@@ -320,7 +320,7 @@ namespace PTX_control
 
 			if (tb_DataSize.Text.Length > 0)
 			{
-				num = Convert.ToUInt32(tb_DataSize.Text);
+				if (!UInt32.TryParse(tb_DataSize.Text, out num)) { return; }
 			}
 
 			Stopwatch watch = new Stopwatch();
@@ -351,10 +351,10 @@ namespace PTX_control
 
 			if (tb_DataSize.Text.Length > 0)
 			{
-				num = Convert.ToUInt32(tb_DataSize.Text);
+				if (!UInt32.TryParse(tb_DataSize.Text, out num)) { return; }
 			}
 
-			for (i = 0; i < num; i++)
+			for (i = 0; i < num && i < _TestData_Param.nData.Length; i++)
 			{
 				_TestData_Param.nData[i] = (byte)i;
 			}
