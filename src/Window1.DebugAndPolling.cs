@@ -741,7 +741,13 @@ namespace PTX_control
 
 						else
 						{
-							PollingEventFunc();
+							try
+							{
+								PollingEventFunc();
+							}
+							catch (Exception)
+							{
+							}
 
 							if (n == 0) continue;
 						}
