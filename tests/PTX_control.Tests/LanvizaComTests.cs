@@ -39,7 +39,7 @@ namespace PTX_control.Tests
             try
             {
                 Assert.True(Lanviza_Com.Open(ComDev.CONN_LAN, "127.0.0.1", (uint)((IPEndPoint)listener.LocalEndpoint).Port));
-                // Under Mono the send throws (its error box is WPF's, absent here), as a broken link does on Windows.
+                // Under Mono the send throws (its error box is WPF's, absent here), so the command ends in SetCommand's catch.
                 Assert.False(Lanviza_Cmd.set_pt_tally(true));
                 Assert.Equal(Eval.EXCEPTION, Lanviza_Cmd.get_com_result());
                 Assert.Equal("connection error", Lanviza_Cmd.get_com_result_msg());
